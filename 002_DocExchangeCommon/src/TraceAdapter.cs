@@ -1,0 +1,9 @@
+namespace DocExchange.Common
+{
+    public class TraceAdapter
+    {
+        public static void Debug(string category, string msg, params string[] args)
+        {
+        }
+    }
+}
