@@ -4,6 +4,7 @@ namespace DocExchange.Common
     {
         public static void Debug(string category, string msg, params string[] args)
         {
+            System.Diagnostics.Trace.WriteLine(string.Format(msg, args), category);
         }
     }
 }

@@ -47,4 +47,10 @@ namespace DocExchange.ComClient.Core
         {
         }
     }
+    public class ConnectionException : Exception
+    {
+        public ConnectionException(string msg) : base(msg)
+        {
+        }
+    }
 }

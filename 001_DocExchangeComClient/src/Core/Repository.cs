@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
-using DocExchange.ComClient.Environment;
 using System.Data;
 using DocExchange.ComClient.Documents;
 using DocExchange.Common;
 using DocExchange.ComClient.Core;
-using DocExchange.ComClient.Environment.Dispatchers.AliasesDispatchers;
 using System.IO;
 using DocExchange.DataContracts;
 
