@@ -88,6 +88,13 @@ namespace Tests
             var unknown = new OrganizationAddress { INN = "6001", Name = "Гамма" };
             Assert.Same(unknown, Repository.Instance.ReplaceRemouteToLocalAnalogConterpart(unknown));
             Repository.Instance.ReplaceRemouteToLocalAnalogConterpart(unknown);
+            // An address without an INN leaves no row, however often it comes.
+            var noInn = new OrganizationAddress { INN = "", Name = "Дельта" };
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Same(noInn, Repository.Instance.ReplaceRemouteToLocalAnalogConterpart(noInn));
+                Assert.Same(noInn, Repository.Instance.ReplaceLocalToRemouteAnalogConterpart(noInn));
+            }
             Assert.Equal(2, client.GetConterpartAnalogs(false, false).Length);
             Assert.Equal("5001", client.GetConterpartAnalogs(true, false).Single().INNRemoute);
             Assert.False(client.HaveRemoteConterpartAnalog(unknown, false));

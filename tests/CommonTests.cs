@@ -54,6 +54,7 @@ namespace Tests
             var sign = CryptoUtils.SignString("<doc>1</doc>", PrivateKey);
             Assert.True(CryptoUtils.VerifySignedHash("<doc>1</doc>", sign, PublicKey));
             Assert.False(CryptoUtils.VerifySignedHash("<doc>2</doc>", sign, PublicKey));
+            Assert.False(CryptoUtils.VerifySignedHash("ООО Гамма", CryptoUtils.SignString("ООО Альфа", PrivateKey), PublicKey));
         }
 
         [Fact]
@@ -140,6 +141,9 @@ namespace Tests
             Assert.Equal(BasicHttpSecurityMode.None, basic.Security.Mode);
             Assert.Equal(65536000, basic.MaxReceivedMessageSize);
             Assert.Equal(new Uri("http://127.0.0.1:8733/DocExchange.svc"), endPoint.Uri);
+            Assert.IsType<CustomBinding>(WCFConfigurator.CreateCustomBindingBasicHTTP(basic, TimeSpan.FromMinutes(5)));
+            WCFConfigurator.CreateWCFConfigBasicHTTP(out basic, out endPoint, "https://127.0.0.1:8733/DocExchange.svc");
+            Assert.Equal(BasicHttpSecurityMode.Transport, basic.Security.Mode);
 
             Binding secure;
             WCFConfigurator.CreateWCFConfigWSHTTP(out secure, out endPoint);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using DocExchange.ComClient;
 using DocExchange.ComClient.Documents;
@@ -95,6 +96,21 @@ namespace Tests
             var wrong = ClientLocalTests.Connect(Path.Combine(dir, "wrong"), url, "alice", "bad");
             var error = Assert.Throws<DocExchangeException>(() => wrong.TestConnect());
             Assert.Equal("Неизвестный пользователь", error.Message);
+        }
+
+        [Fact]
+        public void ConnectAgainReplacesFaultedChannel()
+        {
+            var a = Client("alice", withKey: false);
+            // Under Mono the channel stands behind a remoting proxy; faulting it plays a failed transport.
+            var proxy = System.Runtime.Remoting.RemotingServices.GetRealProxy(a.client.InnerChannel);
+            var channel = proxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            typeof(System.ServiceModel.Channels.CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
+            Assert.Equal(CommunicationState.Faulted, a.client.State);
+
+            a.Connect();
+            Assert.Equal(CommunicationState.Created, a.client.State);
+            a.TestConnect();
         }
 
         [Fact]

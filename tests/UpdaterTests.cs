@@ -92,12 +92,12 @@ namespace Tests
         }
 
         [Fact]
-        public void UnreachableServerAsksForUpdate()
+        public void UnreachableServerAsksForNoUpdate()
         {
             WriteLocalVersion(7, DateTime.Now.AddDays(-1));
             var updater = Updater();
             updater.BaseUpdateUrl = "http://127.0.0.1:" + FreePort();
-            Assert.True(updater.NeedUpdate());
+            Assert.False(updater.NeedUpdate());
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace DocExchange.ComClient
         public void Connect()
         {
             // подключаем обработчик исключений формы.
+            Application.ThreadException -= new ThreadExceptionEventHandler(Application_ThreadException);
             Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
             try
             {
@@ -117,15 +118,18 @@ namespace DocExchange.ComClient
                 catch (Exception ex)
                 {
                     LogAdapter.LogError(ex);
+                    throw ex;
                 }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+                throw ex;
             }
 
             try
             {
+                AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
                 if (client != null)
@@ -137,7 +141,7 @@ namespace DocExchange.ComClient
                     catch (Exception ex)
                     {
                         LogAdapter.LogError("Не удалось отсоединить клинкта. ex:\n\r{0}", ex.ToString());
-                        throw ex;
+                        client.Abort();
                     }
                 }
                 #region server connection
@@ -153,6 +157,7 @@ namespace DocExchange.ComClient
             catch (Exception ex)
             {
                 LogAdapter.LogError("Не удалось создать соединение. ex:\n\r{0}", ex.ToString());
+                throw ex;
             }
         }
 
@@ -190,6 +195,8 @@ namespace DocExchange.ComClient
         {
             if (disposing)
             {
+                Application.ThreadException -= new ThreadExceptionEventHandler(Application_ThreadException);
+                AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                 try
                 {
                     client.Close();
@@ -238,6 +245,8 @@ namespace DocExchange.ComClient
                     {
                         throw ex;
                     }
+                    if (client.State == CommunicationState.Faulted)
+                        Connect();
                 }
                 Thread.Sleep(10);                
             }
@@ -280,6 +289,7 @@ namespace DocExchange.ComClient
             catch (Exception ex)
             {
                 LogAdapter.LogError("Не удалось создать новый приватный ключ шифорования. EX:\r\n{0}", ex.ToString());
+                throw new Exception("Не удалось создать новый приватный ключ шифорования", ex);
             }
         }
         public bool HavePrivateKey()
@@ -666,6 +676,7 @@ namespace DocExchange.ComClient
             catch(Exception ex)
             {
                 LogAdapter.LogError(ex);
+                throw ex;
             }
         }
 
@@ -840,7 +851,7 @@ namespace DocExchange.ComClient
             catch (Exception ex)
             {
                 LogAdapter.LogError("Error in GetStates: {0} client: {1}", ex.ToString(), client.ToString());
-                return null;
+                throw ex;
             }
         }
 

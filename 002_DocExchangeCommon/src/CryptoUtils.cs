@@ -96,7 +96,7 @@ namespace DocExchange.Common
         {
             try
             {
-                var digest = Encoding.ASCII.GetBytes(data);
+                var digest = Encoding.UTF8.GetBytes(data);
 
                 var digestSigned = HashAndSignBytes(digest, rsaCryptoServiceProvider);
 
@@ -123,7 +123,7 @@ namespace DocExchange.Common
             catch (CryptographicException e)
             {
                 Console.WriteLine(e.Message);
-                return null;
+                throw;
             }
         }
 
@@ -136,7 +136,7 @@ namespace DocExchange.Common
                 //
                 // Read message contents
                 //
-                var messageBytes = Encoding.ASCII.GetBytes(data);
+                var messageBytes = Encoding.UTF8.GetBytes(data);
 
                 //
                 // Read signed signature

@@ -31,7 +31,7 @@ namespace DocExchange.Common
             binding.ReaderQuotas.MaxBytesPerRead = 4096;
             binding.ReaderQuotas.MaxNameTableCharCount = 16384;
 
-            binding.Security.Mode = BasicHttpSecurityMode.None;
+            binding.Security.Mode = new Uri(url).Scheme == Uri.UriSchemeHttps ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None;
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
             binding.Security.Transport.ProxyCredentialType = HttpProxyCredentialType.None;
             binding.Security.Transport.Realm = "";
@@ -112,6 +112,8 @@ namespace DocExchange.Common
             var binding = new CustomBinding(standardBinding);
 
             var symmetricSecurityElement = binding.Elements.Find<SymmetricSecurityBindingElement>();
+            if (symmetricSecurityElement == null)
+                return binding;
             symmetricSecurityElement.LocalClientSettings.MaxClockSkew = clockSkew;
             symmetricSecurityElement.LocalServiceSettings.MaxClockSkew = clockSkew;
 

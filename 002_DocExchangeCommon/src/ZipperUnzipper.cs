@@ -40,7 +40,9 @@ namespace DocExchange.Common
                 memoryStream.Position = 0;
                 using (var gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    gZipStream.Read(buffer, 0, buffer.Length);
+                    int read = 0, count;
+                    while (read < buffer.Length && (count = gZipStream.Read(buffer, read, buffer.Length - read)) > 0)
+                        read += count;
                 }
 
                 return Encoding.UTF8.GetString(buffer);

@@ -98,7 +98,7 @@ namespace HeadLine.Updater
                     }
                 }
             }
-            catch (Exception) { return true; }
+            catch (Exception) { return false; }
 
             return false;
         }

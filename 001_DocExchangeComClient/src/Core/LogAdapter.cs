@@ -32,7 +32,7 @@ namespace DocExchange.ComClient.Core {
 		/// LogError(ex) writes an empty first line followed by the exception.
 		/// </summary>
 		public static void LogError(Exception ex, string format, params object[] args) {
-			Instance.log.ErrorFormat(format + (ex != null ? Environment.NewLine + ex.ToString() : string.Empty), args);
+			Instance.log.ErrorFormat(format + (ex != null ? Environment.NewLine + ex.ToString().Replace("{", "{{").Replace("}", "}}") : string.Empty), args);
 		}
 
 		public static void LogInfo(string format, params string[] args) {
@@ -40,7 +40,7 @@ namespace DocExchange.ComClient.Core {
 		}
 
 		public static void LogInfo(Exception ex, string format, params object[] args) {
-			Instance.log.InfoFormat(format + (ex != null ? Environment.NewLine + ex.ToString() : string.Empty), args);
+			Instance.log.InfoFormat(format + (ex != null ? Environment.NewLine + ex.ToString().Replace("{", "{{").Replace("}", "}}") : string.Empty), args);
 		}
 
 		public static void LogDebug(string format, params object[] args) {
@@ -48,7 +48,7 @@ namespace DocExchange.ComClient.Core {
 		}
 
 		public static void LogDebug(Exception ex, string format, params object[] args) {
-			Instance.log.DebugFormat(format + (ex != null ? Environment.NewLine + ex.ToString() : string.Empty), args);
+			Instance.log.DebugFormat(format + (ex != null ? Environment.NewLine + ex.ToString().Replace("{", "{{").Replace("}", "}}") : string.Empty), args);
 		}
 
 		/// <summary>

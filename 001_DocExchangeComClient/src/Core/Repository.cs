@@ -380,12 +380,13 @@ namespace DocExchange.ComClient.Core
             }
             else
             {
-                if (!HaveRecordLocalAdress(address, false))
+                if (!string.IsNullOrEmpty(address.INN) && !HaveRecordLocalAdress(address, false))
                 {
-                    // A local address with no row gets a row with an empty remote side, so
-                    // GetConterpartAnalogs lists it with blank remote columns. Checking
+                    // A local address with an INN and no row gets a row with an empty remote side,
+                    // so GetConterpartAnalogs lists it with blank remote columns. Checking
                     // HaveRecordLocalAdress first keeps a repeat call from inserting the same
-                    // combination again and hitting the unique index.
+                    // combination again and hitting the unique index; as it answers false for an
+                    // empty INN, an address without an INN gets no row.
                     AddOrUpdateConterpartAnalog(new OrganizationAddress(), address.ToString(), string.Empty, string.Empty, false);
                 }
                 return address;
@@ -400,7 +401,7 @@ namespace DocExchange.ComClient.Core
             }
             else
             {
-                if (!HaveRecordLocalAdress(address, true))
+                if (!string.IsNullOrEmpty(address.INN) && !HaveRecordLocalAdress(address, true))
                 {
                     // Same as the counterpart variant, but rows are kept separate by
                     // isOrganization = true.
@@ -425,10 +426,11 @@ namespace DocExchange.ComClient.Core
             }
             else
             {
-                if (!HaveRecordRemouteAdress(address, false))
+                if (!string.IsNullOrEmpty(address.INN) && !HaveRecordRemouteAdress(address, false))
                 {
                     // The row is keyed by the remote pair, so on the next call
-                    // HaveRecordRemouteAdress is true and no second row is added. " | " is handed
+                    // HaveRecordRemouteAdress is true and no second row is added. It answers false
+                    // for an empty INN, so an address without an INN gets no row. " | " is handed
                     // to OrganizationAddress.FromURL as the local side.
                     AddOrUpdateConterpartAnalog(address, " | ", string.Empty, string.Empty, false);
                 }
@@ -444,7 +446,7 @@ namespace DocExchange.ComClient.Core
             }
             else
             {
-                if (!HaveRecordRemouteAdress(address, true))
+                if (!string.IsNullOrEmpty(address.INN) && !HaveRecordRemouteAdress(address, true))
                 {
                     // Same as the counterpart variant, with isOrganization = true.
                     AddOrUpdateConterpartAnalog(address, " | ", string.Empty, string.Empty, true);
@@ -583,6 +585,8 @@ namespace DocExchange.ComClient.Core
 
         public void OpenReal()
         {
+            if (SqliteConnection != null)
+                CloseReal();
             string path = DbPath;
             // SQLite needs the file to exist; it is created empty here and the tables are added
             // below.
@@ -628,7 +632,7 @@ namespace DocExchange.ComClient.Core
                 // Stamps DateLastChange on every UPDATE of the row; inserts take the column
                 // default. The inner UPDATE targets the same rowid, and with SQLite's default of
                 // recursive triggers off, it does not fire this trigger again.
-                ExecuteNonQuery(@"CREATE TRIGGER [update_analogs_change] BEFORE UPDATE ON [analogs] BEGIN UPDATE [analogs] SET [DateLastChange] = DATETIME('now','utc') WHERE rowid = new.rowid; END;");
+                ExecuteNonQuery(@"CREATE TRIGGER [update_analogs_change] BEFORE UPDATE ON [analogs] BEGIN UPDATE [analogs] SET [DateLastChange] = DATETIME('now') WHERE rowid = new.rowid; END;");
             }
 
             if (TableIsNotExists("sendedDocuments"))
@@ -685,7 +689,7 @@ namespace DocExchange.ComClient.Core
                 // several local addresses.
                 ExecuteNonQuery(@"CREATE UNIQUE INDEX [analogsConterparts_uniq]    ON [analogsConterparts](innLocal, nameLocal, innRemoute,nameRemoute, isOrganization)");
                 // Same stamping trigger as for analogs, applied to counterpart mappings.
-                ExecuteNonQuery(@"CREATE TRIGGER [update_analogs_conterpart_change] BEFORE UPDATE ON [analogsConterparts] BEGIN UPDATE [analogsConterparts] SET [DateLastChange] = DATETIME('now','utc') WHERE rowid = new.rowid; END;");
+                ExecuteNonQuery(@"CREATE TRIGGER [update_analogs_conterpart_change] BEFORE UPDATE ON [analogsConterparts] BEGIN UPDATE [analogsConterparts] SET [DateLastChange] = DATETIME('now') WHERE rowid = new.rowid; END;");
             }
         }
 
