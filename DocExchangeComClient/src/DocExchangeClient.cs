@@ -10,7 +10,6 @@ using log4net.Config;
 using HeadLine.SharpComponent;
 using System.Threading;
 
-using Lib = DocExchange.ComClient.DocExchangeClient;
 using DocExchange.Common;
 using DocExchange.DataContracts;
 using DocExchange.ComClient.Core;
@@ -692,7 +691,7 @@ namespace DocExchange.ComClient
 
         #endregion
 
-        #region D3
+        #region sending documents
         /// <summary>
         /// Отправляет документ
         /// </summary>
@@ -819,7 +818,7 @@ namespace DocExchange.ComClient
 
                 foreach (var doc in documents.Data)
                 {
-                    if (LocalDocumentIsSended(doc.ToString()))
+                    if (LocalDocumentIsSended(doc))
                     {
                         docsguidToGetServerState.Add(doc);
                         docStatesList.Add(new DocStateLocal { Id = doc });
@@ -920,8 +919,7 @@ namespace DocExchange.ComClient
 
         public ArrayWraper FindOrganization7(string inn, string name)
         {
-            OrganizationAddress[] res = FindOrganization(inn, name);
-            return ArrayWraper.FromArray(res);
+            return ArrayWraper.FromArray(FindOrganization(inn, name));
         }
 
         #endregion
@@ -939,9 +937,9 @@ namespace DocExchange.ComClient
             {
                 TestConnect();
                 OperationResult res;
-                var logger=client.Login(out res, AuthCode, configurationName);
+                var loginResult=client.Login(out res, AuthCode, configurationName);
                 res.Thrown();
-                return logger;
+                return loginResult;
             }
             catch (Exception ex)
             {

@@ -746,7 +746,6 @@ namespace DocExchange.ComClient.Core
                 using (SQLiteCommand comm = new SQLiteCommand(SqliteConnection))
                 {
                     comm.CommandText = @"SELECT idLocal, unitNameLocal  FROM analogs WHERE idRemoute = @id AND unitNameRemoute = @unitNameRemoute AND inn = @inn AND idLocal <> '' AND unitNameLocal <> ''";
-                    comm.CommandText = @"SELECT idLocal, unitNameLocal  FROM analogs WHERE idRemoute = @id AND unitNameRemoute = @unitNameRemoute AND inn = @inn AND idLocal <> '' AND unitNameLocal <> ''";
                     // All nomenclature keys are trimmed both on write and on lookup, so " 42 " and
                     // "42" find the same row. A null argument throws NullReferenceException here.
                     // The counterpart methods above do not trim.
