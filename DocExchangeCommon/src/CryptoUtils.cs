@@ -41,10 +41,7 @@ namespace DocExchange.Common
         {
             try
             {
-                CspParameters cspParams = null;
-                RSACryptoServiceProvider rsaProvider = null;
-
-                cspParams = new CspParameters();
+                var cspParams = new CspParameters();
 
                 //
                 // 1 == RSA store code
@@ -53,9 +50,9 @@ namespace DocExchange.Common
 
                 cspParams.Flags = CspProviderFlags.UseArchivableKey;
 
-                cspParams.KeyNumber = 1;
+                cspParams.KeyNumber = (int)KeyNumber.Exchange;
 
-                rsaProvider = new RSACryptoServiceProvider(ClientKeySize, cspParams);
+                var rsaProvider = new RSACryptoServiceProvider(ClientKeySize, cspParams);
 
                 publicKey = rsaProvider.ToXmlString(false);
                 privateKey = rsaProvider.ToXmlString(true);
@@ -103,9 +100,7 @@ namespace DocExchange.Common
                 //
                 // Compose the string
                 //
-                var stringToSend = Convert.ToBase64String(digestSigned);
-
-                return stringToSend;
+                return Convert.ToBase64String(digestSigned);
             }
             catch (CryptographicException ex)
             {
@@ -272,7 +267,7 @@ namespace DocExchange.Common
                     tmpByteArray.AddRange(rsaCryptoServiceProvider.Decrypt(plainTextData, true /*DO OAEP padding here */));
                 }
 
-                return Encoding.UTF32.GetString(tmpByteArray.ToArray(Type.GetType("System.Byte")) as byte[]);                
+                return Encoding.UTF32.GetString((byte[])tmpByteArray.ToArray(typeof(byte)));                
 
             }
             catch (CryptographicException ex)

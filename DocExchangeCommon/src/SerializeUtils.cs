@@ -61,8 +61,7 @@ namespace DocExchange.Common
             DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(T));
             using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(value)))
             {
-                T user = (T)jsonSerializer.ReadObject(memoryStream);
-                return user;
+                return (T)jsonSerializer.ReadObject(memoryStream);
             }
         }
     }
