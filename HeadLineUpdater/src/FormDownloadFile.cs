@@ -10,7 +10,7 @@ namespace HeadLine.Updater
 	{
 		private WebClient downloader;
 
-		private string @file;
+		private string file;
 
 		private string url;
 
@@ -53,16 +53,14 @@ namespace HeadLine.Updater
 
 		public static bool DownloadFile(string file, string url)
 		{
-			bool flag;
 			using (FormDownloadFile dlg = new FormDownloadFile())
 			{
 				// Set before ShowDialog because the Load handler starts the download from these
 				// fields.
-				dlg.@file = file;
+				dlg.file = file;
 				dlg.url = url;
-				flag = (dlg.ShowDialog() == DialogResult.OK);
+				return dlg.ShowDialog() == DialogResult.OK;
 			}
-			return flag;
 		}
 
 		private void FormDownloadFile_Load(object sender, EventArgs e)
@@ -75,7 +73,7 @@ namespace HeadLine.Updater
 			// Kept disabled while a download runs, since WebClient rejects a second async call
 			// while busy.
 			this.btRefresh.Enabled = false;
-			this.downloader.DownloadFileAsync(new Uri(this.url), this.@file);
+			this.downloader.DownloadFileAsync(new Uri(this.url), this.file);
 		}
 
 		private void btRefresh_Click(object sender, EventArgs e)
